@@ -7,8 +7,8 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
     using System.Linq;
     using System.Collections.Generic;
     using Dravevio.NextGenAP.ComposerModule.Pro;
-    using Core.Lib.BaseClass;
-    using Core.Lib.Interface;
+    using global::Core.Lib.BaseClass;
+    using global::Core.Lib.Interface;
 
     /// <summary>
     /// Dictionary to handle AP references.

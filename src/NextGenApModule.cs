@@ -38,6 +38,19 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
     [Microsoft.Practices.Prism.Modularity.Module(ModuleName = "NextGenAp")]
     public partial class NextGenApModule : ModuleBase
     {
+        private string ModuleNameText;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public NextGenApModule(IUnityContainer container) : base(container)
+        {
+            Dictionary = new DriveDictionary();
+            _mpLocalization.LanguageChanging += WindowHelper_LanguageChanging;
+        }
+
+        private DriveDictionary Dictionary { get; }
+
+        private bool AlreadyConnected { get; set; }
+
         public static string AssemblyDirectory
         {
             [MethodImpl(MethodImplOptions.NoInlining)]
