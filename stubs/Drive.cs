@@ -199,7 +199,7 @@ namespace Core.Utils
 
         public object GetDrive(int channel, int driveNode)
         {
-            return Drives.FirstOrDefault(d => d.Channel == channel && d.Node == driveNode);
+            return Find(channel, driveNode);
         }
 
         /// <summary>
@@ -207,17 +207,17 @@ namespace Core.Utils
         /// </summary>
         public object Load(int channel, int driveNode)
         {
-            return GetDrive(channel, driveNode);
+            return Find(channel, driveNode);
         }
 
         public bool DriveConnected(int channel, int driveNode)
         {
-            return (GetDrive(channel, driveNode) as DeviceDrive)?.Connected == true;
+            return Find(channel, driveNode)?.Connected == true;
         }
 
         public int GetDeviceInfoData(int channel, int driveNode, DevInfoCode code, out object value, out int length)
         {
-            var drive = (DeviceDrive)GetDrive(channel, driveNode);
+            var drive = Find(channel, driveNode);
             value = drive == null ? null : (object)(code == DevInfoCode.APEngineVersion ? drive.DriveProperties.APEngineVersion : drive.DriveType);
             length = value == null ? 0 : sizeof(uint);
             return value == null ? 1 : 0;
@@ -226,19 +226,24 @@ namespace Core.Utils
         public int ReadFile(int channel, int driveNode, int driveId, int fileId, out byte[] content)
         {
             content = null;
-            var drive = (DeviceDrive)GetDrive(channel, driveNode);
+            var drive = Find(channel, driveNode);
             return drive != null && drive.Files.TryGetValue(Tuple.Create(driveId, fileId), out content) ? 0 : 1;
         }
 
         public int WriteFile(int channel, int driveNode, int flags, int driveId, int fileId, byte[] content)
         {
-            var drive = (DeviceDrive)GetDrive(channel, driveNode);
+            var drive = Find(channel, driveNode);
             if (drive == null)
             {
                 return 1;
             }
             drive.Files[Tuple.Create(driveId, fileId)] = content;
             return 0;
+        }
+
+        private DeviceDrive Find(int channel, int driveNode)
+        {
+            return Drives.FirstOrDefault(d => d.Channel == channel && d.Node == driveNode);
         }
     }
 }
