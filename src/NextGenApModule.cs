@@ -222,14 +222,6 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
                 }
             }
 
-            if (_mpLocalization != null)
-            {
-                // The localization reference is cleared here, so the first window closed also
-                // stops language updates for the whole module.
-                _mpLocalization.LanguageChanging -= WindowHelper_LanguageChanging;
-                _mpLocalization = null;
-            }
-
             IView view = Dictionary.GetView(driveItem.Channel, driveItem.DriveNode);
             if (view != null)
             {
@@ -475,13 +467,14 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
                     {
                         // Worked example: RawValue 5 with DisplayFormat 3 gives raw "5" and
                         // insertPos -2, so three zeros are prepended to get "0005", insertPos
-                        // becomes 1, and the result is "0.005".
+                        // becomes 1, and the result is "0.005"; RawValue -5 gives "-0.005".
                         var insertPos = raw.Length - pin.DisplayFormat;
-                        // The loop pads with leading zeros until at least one digit stays before
-                        // the separator, so Insert never gets a negative or zero index.
-                        for (; insertPos < 1; insertPos++)
+                        var signLength = pin.RawValue < 0 ? CultureInfo.CurrentUICulture.NumberFormat.NegativeSign.Length : 0;
+                        // The loop pads with leading zeros after the sign until at least one digit
+                        // stays before the separator, so Insert never gets an index inside the sign.
+                        for (; insertPos < signLength + 1; insertPos++)
                         {
-                            raw = "0" + raw;
+                            raw = raw.Insert(signLength, "0");
                         }
 
                         // The separator is taken from CurrentUICulture, the same culture that
