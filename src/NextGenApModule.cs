@@ -679,9 +679,9 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void WindowMetaData_ViewActivated(string moduleName, int channel, int driveNode)
+        private void WindowMetaData_ViewActivated(string driveName, int channel, int driveNode)
         {
-            ViewActivated(moduleName, channel, driveNode, true); // Auto Open Window
+            ViewActivated(driveName, channel, driveNode, true); // Auto Open Window
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
