@@ -4,9 +4,6 @@ using System.Linq;
 
 namespace Dravevio.NextGenAP.ComposerModule.Pro
 {
-    using System.Linq;
-    using System.Collections.Generic;
-    using Dravevio.NextGenAP.ComposerModule.Pro;
     using global::Core.Lib.BaseClass;
     using global::Core.Lib.Interface;
 
@@ -37,22 +34,19 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
         }
         public IView GetView(int channel, int driveNode)
         {
-            var drive = new { channel = channel, driveNode = driveNode };
             // Returns the first match, or null when the channel and node pair is absent.
-            return this.drives.Where(d => d.Channel == drive.channel && d.DriveNode == drive.driveNode).Select(view => view.View).FirstOrDefault();
+            return this.drives.Where(d => d.Channel == channel && d.DriveNode == driveNode).Select(view => view.View).FirstOrDefault();
         }
         public DriveItem GetDriveItem(Guid windowGuid)
         {
-            var window = new { windowGuid = windowGuid };
             // The window id is not checked for uniqueness on add, so only the earliest entry with
             // this id is found.
-            return this.drives.Where(v => v.WindowGuid == window.windowGuid).FirstOrDefault();
+            return this.drives.Where(v => v.WindowGuid == windowGuid).FirstOrDefault();
         }
         public void RemoveView(int channel, int driveNode)
         {
-            var drive = new { channel = channel, driveNode = driveNode };
             // Removes at most one entry; removing an absent pair does nothing.
-            var driveToRemove = this.drives.FirstOrDefault(d => d.Channel == drive.channel && d.DriveNode == drive.driveNode);
+            var driveToRemove = this.drives.FirstOrDefault(d => d.Channel == channel && d.DriveNode == driveNode);
             if (driveToRemove != null)
             {
                 this.drives.Remove(driveToRemove);
@@ -60,9 +54,8 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
         }
         public void RemoveView(Guid windowGuid)
         {
-            var view = new { windowGuid = windowGuid };
             // Removes only the first entry with this window id; others remain.
-            var driveView = this.drives.FirstOrDefault(v => v.WindowGuid == view.windowGuid);
+            var driveView = this.drives.FirstOrDefault(v => v.WindowGuid == windowGuid);
             if (driveView != null)
             {
                 this.drives.Remove(driveView);
