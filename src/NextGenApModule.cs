@@ -164,10 +164,8 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
 
             Dictionary<uint, List<double?>> blockInfo = new Dictionary<uint, List<double?>>();
 
-            uint[] ids = o.BlockIds;
-            for (int i = 0; i < ids.Length; i++)
+            foreach (uint id in o.BlockIds)
             {
-                uint id = ids[i];
                 // The view can go inactive while pins are being read; the loop then stops and
                 // publishes no partial result.
                 if (!view.IsActive)
@@ -452,8 +450,7 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
             var doubles = new List<double?>();
             foreach (AdaptivePin pin in adaptivePins)
             {
-                double? value = pin.Value;
-                if (value != null)
+                if (pin.Value != null)
                 {
                     doubles.Add(pin.Value);   
                 }
@@ -462,7 +459,7 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
                     // When the pin has no scaled Value, the integer RawValue is turned into a
                     // decimal string by inserting the culture's separator DisplayFormat digits
                     // from the right.
-                    string raw = pin.RawValue.ToString(CultureInfo.CurrentUICulture); // to be on thr safe side otherwise casting back to string will fail if contains decimal separator
+                    string raw = pin.RawValue.ToString(CultureInfo.CurrentUICulture); // to be on the safe side otherwise casting back to string will fail if contains decimal separator
                     if (pin.DisplayFormat > 0)
                     {
                         // Worked example: RawValue 5 with DisplayFormat 3 gives raw "5" and
@@ -492,7 +489,7 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
                     {
                         // A value that cannot be parsed is added as null rather than zero, so the
                         // list keeps one entry per pin in pin order.
-                        doubles.Add(new double?());
+                        doubles.Add(null);
                     }
                 }
             }
@@ -538,8 +535,7 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
         {
             try
             {
-                IServer server = Server;
-                IDeviceDrive drive = (IDeviceDrive)(server != null ? server.GetDrive(channel, driveNode) : null);
+                IDeviceDrive drive = (IDeviceDrive)Server?.GetDrive(channel, driveNode);
                 if (drive == null || DriveAccessibilityService == null)
                 {
                     return;
@@ -754,7 +750,7 @@ namespace Dravevio.NextGenAP.ComposerModule.Pro
                 var apEngineMajor = BinaryHelper.GetMajor((uint)version);
                 var apEngineMinor = BinaryHelper.GetMinor((uint)version);
                 System.Windows.MessageBox.Show(
-                    string.Format(FactoryInstanceContainer.Localization.GetTranslation("ApEngineVersionNotSupported"), new object[] { apEngineMajor, apEngineMinor }),
+                    string.Format(FactoryInstanceContainer.Localization.GetTranslation("ApEngineVersionNotSupported"), apEngineMajor, apEngineMinor),
                     FactoryInstanceContainer.Localization.GetTranslation("ApEngineError"),
                     System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
                 return;
